@@ -1,0 +1,86 @@
+using System;
+using System.IO;
+
+namespace FuzUnpackerRepacker
+{
+    public class FuzUnpackerRepacker
+    {
+        public static void FuzUnpack(String fuzpath)
+        {
+            try
+            {
+                Int32 pathlen;
+                using (BinaryReader readerfuz = new BinaryReader(File.OpenRead(fuzpath)))
+                {
+                    readerfuz.BaseStream.Position = 8;
+                    // The Int32 at offset 8 is the lip-sync length; adding the 12-byte header
+                    // gives the offset where audio starts. Example: a stored 500 makes the audio
+                    // begin at byte 512.
+                    pathlen = readerfuz.ReadInt32() + 12;
+                    readerfuz.Close();
+                }
+
+                using (FileStream filestreamfuz = new FileStream(fuzpath, FileMode.Open, FileAccess.Read))
+                {
+                    Byte[] fuzbytearray = new Byte[pathlen];
+
+                    // The whole file is read into memory before deletion, because the audio bytes
+                    // are written from this copy after the original is gone.
+                    Byte[] filearray = File.ReadAllBytes(fuzpath);
+                    Int32 filelen = filearray.Length;
+                    Int32 count = pathlen;
+                    Int32 num = 0;
+                    while (count > 0)
+                    {
+                        Int32 n = filestreamfuz.Read(fuzbytearray, num, count);
+                        if (n == 0)
+                            break;
+                        num += n;
+                        count -= n;
+                    }
+                    count = fuzbytearray.Length;
+                    filestreamfuz.Close();
+                    // The original is deleted before either output exists, so a failure in the
+                    // writes below loses the data, and the empty catch hides it.
+                    File.Delete(fuzpath);
+
+                    using (FileStream filestreamlip = new FileStream(fuzpath.ToString().Remove(fuzpath.ToString().Length - 3) + "lip", FileMode.Create, FileAccess.Write))
+                    {
+                        // Skips the 12-byte header so the .lip file holds only the lip-sync bytes.
+                        filestreamlip.Write(fuzbytearray, 12, count - 12);
+                    }
+
+                    using (FileStream filestreamaudio = new FileStream(fuzpath.ToString().Remove(fuzpath.ToString().Length - 3) + "xwm", FileMode.Create, FileAccess.Write))
+                    {
+                        filestreamaudio.Write(filearray, count, filelen - count);
+                    }
+                }
+            }
+            catch
+            {
+
+            }
+        }
+
+        public static void FuzPack(String lippath, String audiopath)
+        {
+            try
+            {
+                Byte[] audiofull = File.ReadAllBytes(audiopath);
+                using (FileStream filestreamfuz = new FileStream(lippath, FileMode.Append))
+                {
+                    filestreamfuz.Write(audiofull, 0, audiofull.Length);
+                }
+                // Strips the last seven characters of the lip path and appends "fuz", so the
+                // extension length decides the output name.
+                File.Move(lippath, lippath.ToString().Remove(lippath.ToString().Length - 7) + "fuz");
+                File.Delete(lippath.ToString().Remove(lippath.ToString().Length - 7) + "audio");
+            }
+
+            catch
+            {
+
+            }
+        }
+    }
+}
