@@ -12,10 +12,12 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
     {
         static readonly string Bin = AppDomain.CurrentDomain.BaseDirectory;
         readonly string dir = Path.Combine(Path.GetTempPath(), "converter-" + Guid.NewGuid().ToString("N"));
+        readonly string wav;
 
         public ConverterTests()
         {
             Directory.CreateDirectory(dir);
+            wav = Path.Combine(dir, "voice.wav");
         }
 
         public void Dispose()
@@ -39,6 +41,14 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
         static string Convert(string arguments)
         {
             return Run("mono", "\"" + Path.Combine(Bin, "Skyim_NX_Audio_Voice_Dialog_Converter.exe") + "\" " + arguments);
+        }
+
+        // Writes voice.wav, converts it with the mode and returns the container, voice.mcadpcm or voice.mcwav.
+        byte[] ConvertWav(string mode, int channels, short[] samples)
+        {
+            WriteWav(wav, channels, samples);
+            Convert(mode + " \"" + wav + "\"");
+            return File.ReadAllBytes(Path.Combine(dir, "voice." + mode.Substring(1)));
         }
 
         static short[] Tone(int frames, int channels)
@@ -93,6 +103,20 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
             return samples.Where((sample, i) => i % channels == channel).ToArray();
         }
 
+        // Channels 1, 0x0C, then the size of the payload that fills the rest.
+        static void AssertMonoLayout(byte[] container)
+        {
+            Assert.Equal(new[] { 1, 0x0C, container.Length - 12 }, new[] { Int(container, 0), Int(container, 4), Int(container, 8) });
+        }
+
+        // Channels 2, 0x14, size1, offset2 = size1 + 20, size2, then the two payloads in that order; returns offset2.
+        static int AssertStereoLayout(byte[] container)
+        {
+            int size1 = Int(container, 8), offset2 = Int(container, 12), size2 = Int(container, 16);
+            Assert.Equal(new[] { 2, 0x14, size1 + 20, 20 + size1 + size2 }, new[] { Int(container, 0), Int(container, 4), offset2, container.Length });
+            return offset2;
+        }
+
         // The samples of a canonical 44-byte-header wav that stands at offset in bytes.
         static short[] WavSamples(byte[] bytes, int offset)
         {
@@ -121,71 +145,48 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
         [Fact]
         public void McadpcmEncodesAMonoWav()
         {
-            string input = Path.Combine(dir, "voice.wav");
-            WriteWav(input, 1, Tone(1000, 1));
-
-            Convert("-mcadpcm \"" + input + "\"");
-
-            byte[] container = File.ReadAllBytes(Path.Combine(dir, "voice.mcadpcm"));
-            Assert.Equal(new[] { 1, 0x0C, container.Length - 12 }, new[] { Int(container, 0), Int(container, 4), Int(container, 8) });
+            byte[] container = ConvertWav("-mcadpcm", 1, Tone(1000, 1));
+            AssertMonoLayout(container);
             Assert.Equal(1000, Int(container, 12));
             Assert.Equal(22050, Int(container, 20));
-            Assert.False(File.Exists(input));
+            Assert.False(File.Exists(wav));
         }
 
         [Fact]
         public void McwavWrapsAMonoWav()
         {
-            string input = Path.Combine(dir, "voice.wav");
             short[] samples = Tone(1000, 1);
-            WriteWav(input, 1, samples);
-
-            Convert("-mcwav \"" + input + "\"");
-
-            byte[] container = File.ReadAllBytes(Path.Combine(dir, "voice.mcwav"));
-            Assert.Equal(new[] { 1, 0x0C, container.Length - 12 }, new[] { Int(container, 0), Int(container, 4), Int(container, 8) });
+            byte[] container = ConvertWav("-mcwav", 1, samples);
+            AssertMonoLayout(container);
             Assert.Equal(samples, WavSamples(container, 12));
         }
 
         [Fact]
         public void McadpcmEncodesEachChannelOfAStereoWav()
         {
-            string input = Path.Combine(dir, "voice.wav");
-            WriteWav(input, 2, Tone(1000, 2));
-
-            Convert("-mcadpcm \"" + input + "\"");
-
-            byte[] container = File.ReadAllBytes(Path.Combine(dir, "voice.mcadpcm"));
-            int size1 = Int(container, 8), offset2 = Int(container, 12), size2 = Int(container, 16);
-            Assert.Equal(new[] { 2, 0x14, size1 + 20, 20 + size1 + size2 }, new[] { Int(container, 0), Int(container, 4), offset2, container.Length });
+            byte[] container = ConvertWav("-mcadpcm", 2, Tone(1000, 2));
+            int offset2 = AssertStereoLayout(container);
             Assert.Equal(new[] { 1000, 22050, 1000, 22050 }, new[] { Int(container, 20), Int(container, 28), Int(container, offset2), Int(container, offset2 + 8) });
-            Assert.False(File.Exists(input));
+            Assert.False(File.Exists(wav));
         }
 
         [Fact]
         public void McwavSplitsAStereoWavIntoLeftThenRight()
         {
-            string input = Path.Combine(dir, "voice.wav");
             short[] samples = Tone(1000, 2);
-            WriteWav(input, 2, samples);
-
-            Convert("-mcwav \"" + input + "\"");
-
-            byte[] container = File.ReadAllBytes(Path.Combine(dir, "voice.mcwav"));
-            int size1 = Int(container, 8), offset2 = Int(container, 12), size2 = Int(container, 16);
-            Assert.Equal(new[] { 2, 0x14, size1 + 20, 20 + size1 + size2 }, new[] { Int(container, 0), Int(container, 4), offset2, container.Length });
+            byte[] container = ConvertWav("-mcwav", 2, samples);
+            int offset2 = AssertStereoLayout(container);
             Assert.Equal(Channel(samples, 2, 0), WavSamples(container, 20));
             Assert.Equal(Channel(samples, 2, 1), WavSamples(container, offset2));
-            Assert.False(File.Exists(input));
+            Assert.False(File.Exists(wav));
         }
 
         [Fact]
         public void ThreeChannelsAreRefused()
         {
-            string input = Path.Combine(dir, "voice.wav");
-            WriteWav(input, 3, Tone(100, 3));
+            WriteWav(wav, 3, Tone(100, 3));
 
-            Assert.StartsWith("ERROR: The audio file \"" + input + "\"", Convert("-mcadpcm \"" + input + "\""));
+            Assert.StartsWith("ERROR: The audio file \"" + wav + "\"", Convert("-mcadpcm \"" + wav + "\""));
             Assert.False(File.Exists(Path.Combine(dir, "voice.mcadpcm")));
         }
 
@@ -198,7 +199,8 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
             Convert("-mcadpcm \"" + input + "\"");
 
             byte[] container = File.ReadAllBytes(Path.Combine(dir, "voice.mcadpcm"));
-            Assert.Equal(new[] { 1, 0x0C, container.Length - 12, 22050 }, new[] { Int(container, 0), Int(container, 4), Int(container, 8), Int(container, 20) });
+            AssertMonoLayout(container);
+            Assert.Equal(22050, Int(container, 20));
             Assert.False(File.Exists(input));
             Assert.False(File.Exists(Path.Combine(dir, "voice.wav")));
         }
@@ -215,7 +217,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
 
             Assert.Equal(lip, File.ReadAllBytes(Path.Combine(dir, "voice.lip")));
             byte[] container = File.ReadAllBytes(Path.Combine(dir, "voice.mcadpcm"));
-            Assert.Equal(new[] { 1, 0x0C, container.Length - 12 }, new[] { Int(container, 0), Int(container, 4), Int(container, 8) });
+            AssertMonoLayout(container);
             Assert.False(File.Exists(fuz));
         }
 
