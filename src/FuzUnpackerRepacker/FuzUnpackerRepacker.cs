@@ -1,5 +1,6 @@
 using System;
 using System.IO;
+using System.Text;
 
 namespace FuzUnpackerRepacker
 {
@@ -24,8 +25,7 @@ namespace FuzUnpackerRepacker
                 {
                     Byte[] fuzbytearray = new Byte[pathlen];
 
-                    // The whole file is read into memory before deletion, because the audio bytes
-                    // are written from this copy after the original is gone.
+                    // The whole file is read into memory, and the audio bytes are written from this copy.
                     Byte[] filearray = File.ReadAllBytes(fuzpath);
                     Int32 filelen = filearray.Length;
                     Int32 count = pathlen;
@@ -40,10 +40,6 @@ namespace FuzUnpackerRepacker
                     }
                     count = fuzbytearray.Length;
                     filestreamfuz.Close();
-                    // The original is deleted before either output exists, so a failure in the
-                    // writes below loses the data, and the empty catch hides it.
-                    File.Delete(fuzpath);
-
                     using (FileStream filestreamlip = new FileStream(fuzpath.ToString().Remove(fuzpath.ToString().Length - 3) + "lip", FileMode.Create, FileAccess.Write))
                     {
                         // Skips the 12-byte header so the .lip file holds only the lip-sync bytes.
@@ -54,11 +50,13 @@ namespace FuzUnpackerRepacker
                     {
                         filestreamaudio.Write(filearray, count, filelen - count);
                     }
+                    // The original is deleted only once both outputs are written.
+                    File.Delete(fuzpath);
                 }
             }
             catch
             {
-
+                throw;
             }
         }
 
@@ -67,19 +65,24 @@ namespace FuzUnpackerRepacker
             try
             {
                 Byte[] audiofull = File.ReadAllBytes(audiopath);
-                using (FileStream filestreamfuz = new FileStream(lippath, FileMode.Append))
+                Byte[] lipfull = File.ReadAllBytes(lippath);
+                // Strips the last three characters of the lip path and appends "fuz". The 12-byte
+                // header that FuzUnpack reads (magic, version, lip-sync length) comes first.
+                using (FileStream filestreamfuz = new FileStream(lippath.ToString().Remove(lippath.ToString().Length - 3) + "fuz", FileMode.CreateNew))
                 {
+                    filestreamfuz.Write(Encoding.ASCII.GetBytes("FUZE"), 0, 4);
+                    filestreamfuz.Write(BitConverter.GetBytes(1), 0, 4);
+                    filestreamfuz.Write(BitConverter.GetBytes(lipfull.Length), 0, 4);
+                    filestreamfuz.Write(lipfull, 0, lipfull.Length);
                     filestreamfuz.Write(audiofull, 0, audiofull.Length);
                 }
-                // Strips the last seven characters of the lip path and appends "fuz", so the
-                // extension length decides the output name.
-                File.Move(lippath, lippath.ToString().Remove(lippath.ToString().Length - 7) + "fuz");
-                File.Delete(lippath.ToString().Remove(lippath.ToString().Length - 7) + "audio");
+                File.Delete(lippath);
+                File.Delete(lippath.ToString().Remove(lippath.ToString().Length - 3) + "audio");
             }
 
             catch
             {
-
+                throw;
             }
         }
     }

@@ -617,8 +617,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
         // the channel count has been read.
         if (mcwav_Channels == 2)
         {
-            // A split failure is printed here and processing continues. The size reads below then
-            // throw on the missing channel files, and the outer catch handles that.
+            // A split failure is printed here and the conversion stops, so the wav is kept.
             try
             {
                 var progressIndicator = new Action<Double>(value => Console.Write(""));
@@ -632,7 +631,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
             {
                 Console.WriteLine(ex.Message);
                 Console.WriteLine(ex.StackTrace);
-
+                return;
 
             }
             try

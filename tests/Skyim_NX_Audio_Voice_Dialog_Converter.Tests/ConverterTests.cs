@@ -179,6 +179,12 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
             Assert.Equal(Channel(samples, 2, 0), WavSamples(container, 20));
             Assert.Equal(Channel(samples, 2, 1), WavSamples(container, offset2));
             Assert.False(File.Exists(wav));
+
+            // An IMA-ADPCM wav can't be split: the error is printed and the input is kept.
+            Run("ffmpeg", "-nostdin -loglevel error -y -f lavfi -i sine=sample_rate=22050:duration=1 -ac 2 -c:a adpcm_ima_wav \"" + wav + "\"");
+            byte[] input = File.ReadAllBytes(wav);
+            Convert("-mcwav \"" + wav + "\"");
+            Assert.Equal(input, File.ReadAllBytes(wav));
         }
 
         [Fact]
@@ -233,20 +239,30 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
             Assert.Equal(lip, File.ReadAllBytes(Path.Combine(dir, "voice.lip")));
             Assert.Equal(audio, File.ReadAllBytes(Path.Combine(dir, "voice.xwm")));
             Assert.False(File.Exists(fuz));
+
+            // A fuz cut short of the lip-sync length it states fails, and is kept.
+            byte[] truncated = Encoding.ASCII.GetBytes("FUZE").Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(50)).Concat(lip).ToArray();
+            File.WriteAllBytes(fuz, truncated);
+            Assert.ThrowsAny<Exception>(() => FuzUnpackerRepacker.FuzUnpackerRepacker.FuzUnpack(fuz));
+            Assert.Equal(truncated, File.ReadAllBytes(fuz));
         }
 
         [Fact]
-        public void FuzPackAppendsTheAudioToTheLip()
+        public void FuzPackWritesTheHeaderTheLipThenTheAudio()
         {
-            string lipPath = Path.Combine(dir, "voice.fuz.lip"), audioPath = Path.Combine(dir, "voice.audio");
+            string lipPath = Path.Combine(dir, "voice.lip"), audioPath = Path.Combine(dir, "voice.xwm");
             File.WriteAllBytes(lipPath, new byte[] { 1, 2 });
             File.WriteAllBytes(audioPath, new byte[] { 3, 4, 5 });
 
             FuzUnpackerRepacker.FuzUnpackerRepacker.FuzPack(lipPath, audioPath);
 
-            Assert.Equal(new byte[] { 1, 2, 3, 4, 5 }, File.ReadAllBytes(Path.Combine(dir, "voice.fuz")));
+            Assert.Equal(Encoding.ASCII.GetBytes("FUZE").Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(2)).Concat(new byte[] { 1, 2, 3, 4, 5 }).ToArray(), File.ReadAllBytes(Path.Combine(dir, "voice.fuz")));
             Assert.False(File.Exists(lipPath));
-            Assert.False(File.Exists(audioPath));
+
+            // Packing onto a fuz that exists fails, and leaves the lip as it was.
+            File.WriteAllBytes(lipPath, new byte[] { 1, 2 });
+            Assert.Throws<IOException>(() => FuzUnpackerRepacker.FuzUnpackerRepacker.FuzPack(lipPath, audioPath));
+            Assert.Equal(new byte[] { 1, 2 }, File.ReadAllBytes(lipPath));
         }
     }
 }
