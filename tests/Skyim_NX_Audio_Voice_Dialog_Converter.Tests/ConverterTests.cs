@@ -93,6 +93,12 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
             File.WriteAllBytes(path, xwm);
         }
 
+        // The 12 bytes a fuz starts with: "FUZE", version 1, then the lip-sync length.
+        static byte[] FuzHeader(int lipLength)
+        {
+            return Encoding.ASCII.GetBytes("FUZE").Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(lipLength)).ToArray();
+        }
+
         static int Int(byte[] bytes, int offset)
         {
             return BitConverter.ToInt32(bytes, offset);
@@ -217,7 +223,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
             string xwm = Path.Combine(dir, "audio.xwm"), fuz = Path.Combine(dir, "voice.fuz");
             WriteXwm(xwm);
             byte[] lip = Encoding.ASCII.GetBytes("lip-sync data");
-            File.WriteAllBytes(fuz, Encoding.ASCII.GetBytes("FUZE").Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(lip.Length)).Concat(lip).Concat(File.ReadAllBytes(xwm)).ToArray());
+            File.WriteAllBytes(fuz, FuzHeader(lip.Length).Concat(lip).Concat(File.ReadAllBytes(xwm)).ToArray());
 
             Convert("-part1fuz \"" + fuz + "\"");
 
@@ -232,7 +238,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
         {
             string fuz = Path.Combine(dir, "voice.fuz");
             byte[] lip = { 1, 2, 3, 4, 5 }, audio = { 9, 8, 7 };
-            File.WriteAllBytes(fuz, Encoding.ASCII.GetBytes("FUZE").Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(lip.Length)).Concat(lip).Concat(audio).ToArray());
+            File.WriteAllBytes(fuz, FuzHeader(lip.Length).Concat(lip).Concat(audio).ToArray());
 
             FuzUnpackerRepacker.FuzUnpackerRepacker.FuzUnpack(fuz);
 
@@ -241,7 +247,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
             Assert.False(File.Exists(fuz));
 
             // A fuz cut short of the lip-sync length it states fails, and is kept.
-            byte[] truncated = Encoding.ASCII.GetBytes("FUZE").Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(50)).Concat(lip).ToArray();
+            byte[] truncated = FuzHeader(50).Concat(lip).ToArray();
             File.WriteAllBytes(fuz, truncated);
             Assert.ThrowsAny<Exception>(() => FuzUnpackerRepacker.FuzUnpackerRepacker.FuzUnpack(fuz));
             Assert.Equal(truncated, File.ReadAllBytes(fuz));
@@ -256,7 +262,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter.Tests
 
             FuzUnpackerRepacker.FuzUnpackerRepacker.FuzPack(lipPath, audioPath);
 
-            Assert.Equal(Encoding.ASCII.GetBytes("FUZE").Concat(BitConverter.GetBytes(1)).Concat(BitConverter.GetBytes(2)).Concat(new byte[] { 1, 2, 3, 4, 5 }).ToArray(), File.ReadAllBytes(Path.Combine(dir, "voice.fuz")));
+            Assert.Equal(FuzHeader(2).Concat(new byte[] { 1, 2, 3, 4, 5 }).ToArray(), File.ReadAllBytes(Path.Combine(dir, "voice.fuz")));
             Assert.False(File.Exists(lipPath));
 
             // Packing onto a fuz that exists fails, and leaves the lip as it was.
