@@ -77,13 +77,10 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                 if (mcadpcm_Channels == 1)
                 {
 
-                    Process myProcess3 = new Process();
-                    ProcessStartInfo psi3 = new ProcessStartInfo();
                     psi2.UseShellExecute = false;
                     psi2.CreateNoWindow = true;
                     psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
-                    // The process object and its start info are reused with new arguments. The
-                    // objects created just above are never started.
+                    // The process object and its start info are reused with new arguments.
                     psi2.Arguments = '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav" + '"' + " " + '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp" + '"';
                     myProcess2.StartInfo = psi2;
                     myProcess2.Start();
@@ -262,8 +259,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
 
 
-                    Process myProcess3 = new Process();
-                    ProcessStartInfo psi3 = new ProcessStartInfo();
                     psi2.UseShellExecute = false;
                     psi2.CreateNoWindow = true;
                     psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
@@ -276,8 +271,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     myProcess2.WaitForExit();
 
 
-                    Process myProcess6 = new Process();
-                    ProcessStartInfo psi6 = new ProcessStartInfo();
                     psi2.UseShellExecute = false;
                     psi2.CreateNoWindow = true;
                     psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
@@ -747,8 +740,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                 if (mcadpcm_Channels == 1)
                 {
 
-                    Process myProcess3 = new Process();
-                    ProcessStartInfo psi3 = new ProcessStartInfo();
                     psi2.UseShellExecute = false;
                     psi2.CreateNoWindow = true;
                     psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
@@ -893,8 +884,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
 
 
-                    Process myProcess3 = new Process();
-                    ProcessStartInfo psi3 = new ProcessStartInfo();
                     psi2.UseShellExecute = false;
                     psi2.CreateNoWindow = true;
                     psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
@@ -904,8 +893,6 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     myProcess2.WaitForExit();
 
 
-                    Process myProcess6 = new Process();
-                    ProcessStartInfo psi6 = new ProcessStartInfo();
                     psi2.UseShellExecute = false;
                     psi2.CreateNoWindow = true;
                     psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
