@@ -27,11 +27,11 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
             if (args[0].StartsWith("-mcadpcm"))
              {
 
-                string MCAPDCM_InputAudio = args[1];
+                string MCADPCM_InputAudio = args[1];
                 // For game voice archives (.xwm), the file is first decoded to a .wav beside the
                 // input using the external encoder, and every later step reads that .wav. The
                 // extension test is case-sensitive, so ".XWM" is not decoded.
-                if (Path.GetExtension(MCAPDCM_InputAudio) == ".xwm")
+                if (Path.GetExtension(MCADPCM_InputAudio) == ".xwm")
                 {
                     Process myProcess4 = new Process();
                     ProcessStartInfo psi4 = new ProcessStartInfo();
@@ -42,7 +42,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     // argument parsing. The output name is made by dropping the last 3 characters
                     // of the input and adding "wav", so "a.xwm" becomes "a.wav". This assumes a
                     // 3-letter extension.
-                    psi4.Arguments = '"' + MCAPDCM_InputAudio + '"' + " " + '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav" + '"';
+                    psi4.Arguments = '"' + MCADPCM_InputAudio + '"' + " " + '"' + MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav" + '"';
                     myProcess4.StartInfo = psi4;
                     myProcess4.Start();
                     myProcess4.WaitForExit();
@@ -55,13 +55,13 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                 psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
                 // Input and output are the same .wav. The file is run through VGAudioCli to
                 // rewrite it in a form whose header the fixed-offset read below can rely on.
-                psi2.Arguments = '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav" + '"' + " " + '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav" + '"';
+                psi2.Arguments = '"' + MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav" + '"' + " " + '"' + MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav" + '"';
                 myProcess2.StartInfo = psi2;
                 myProcess2.Start();
                 myProcess2.WaitForExit();
 
                 int mcadpcm_Channels;
-                using (BinaryReader reader = new BinaryReader(File.OpenRead(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav")))
+                using (BinaryReader reader = new BinaryReader(File.OpenRead(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav")))
                 {
                     // In a canonical RIFF/WAVE header the channel count is the 16-bit field at
                     // byte 22. Only its low byte is read, which is enough for counts up to 255. A
@@ -81,7 +81,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     psi2.CreateNoWindow = true;
                     psi2.FileName = AppDomain.CurrentDomain.BaseDirectory + "VGAudioCli.exe";
                     // The process object and its start info are reused with new arguments.
-                    psi2.Arguments = '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav" + '"' + " " + '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp" + '"';
+                    psi2.Arguments = '"' + MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav" + '"' + " " + '"' + MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp" + '"';
                     myProcess2.StartInfo = psi2;
                     myProcess2.Start();
                     myProcess2.WaitForExit();
@@ -90,7 +90,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     // VGAudioCli writes the DSP header big-endian, and the container stores it
                     // little-endian. Each field is reversed in place by its own width: the 4-byte
                     // fields first, then the 16-bit coefficient and history values.
-                    byte[] dsp_endianness_bytes = File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp");
+                    byte[] dsp_endianness_bytes = File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp");
                     //Sample count
 
                     ReverseBytes(dsp_endianness_bytes, 0, 4);
@@ -175,19 +175,19 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     // catch reports the error.
                     ReverseBytes(dsp_endianness_bytes, 94, 2); //Loop initial state?
 
-                    File.WriteAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp", dsp_endianness_bytes);
+                    File.WriteAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp", dsp_endianness_bytes);
                     // The renamed file takes the "adpcm" extension. File.Move throws if a file
                     // with that name is already there, for example one left over from an earlier
                     // run that failed.
-                    File.Move(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp", MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm");
+                    File.Move(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp", MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm");
 
                     // The payload size is measured after the swap and rename. It is the length of
                     // the whole converted file, header included, and it is written into the
                     // container as-is.
-                    int mcadpcm_adpcmSize = File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm").Length;
+                    int mcadpcm_adpcmSize = File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm").Length;
                     // FileMode.Create truncates any existing output, so the appends that follow
                     // always start from an empty file.
-                    using (FileStream fs = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Create, FileAccess.Write))
+                    using (FileStream fs = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Create, FileAccess.Write))
                     {
                         // The container header is built in a fixed order: channel count, then the
                         // 4-byte constant, then the payload size, then the payload. BitConverter
@@ -197,22 +197,22 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                         fs.Write(BitConverter.GetBytes(mcadpcm_Channels), 0, BitConverter.GetBytes(mcadpcm_Channels).Length);
                     }
 
-                    using (FileStream fs2 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs2 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
                         fs2.Write(mcadpcm_header, 0, mcadpcm_header.Length);
                     }
 
-                    using (FileStream fs3 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs3 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
                         fs3.Write(BitConverter.GetBytes(mcadpcm_adpcmSize), 0, BitConverter.GetBytes(mcadpcm_adpcmSize).Length);
                     }
 
-                    using (FileStream fs4 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs4 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
                         // The payload is read from disk twice, once for the data and once for its
                         // length. Both reads must see the same file, and nothing in between writes
                         // to it.
-                        fs4.Write(File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm"), 0, File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm").Length);
+                        fs4.Write(File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm"), 0, File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm").Length);
                     }
 
                     try
@@ -220,9 +220,9 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                         // Temporary files are removed as a best effort. An empty catch hides
                         // failures, including the case where there is no .xwm for a plain .wav
                         // input, although File.Delete does not throw when a file is missing.
-                        File.Delete(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm");
-                        File.Delete(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav");
-                        File.Delete(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "xwm");
+                        File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm");
+                        File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav");
+                        File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "xwm");
                     }
                     catch
                     {
@@ -240,15 +240,15 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     // + base name + ".CH01.wav" / ".CH02.wav", and these must match what the
                     // splitter produces.
                     wfs.SplitWavFile(
-                        MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav",
-                        Path.GetDirectoryName(MCAPDCM_InputAudio) + @"\error",
+                        MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav",
+                        Path.GetDirectoryName(MCADPCM_InputAudio) + @"\error",
                         CancellationToken.None);
 
                     try
                     {
                         // The merged stereo wav is deleted before encoding. From here on, only the
                         // per-channel files are used.
-                        File.Delete(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "wav");
+                        File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "wav");
                     }
                     catch
                     {
@@ -265,7 +265,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     // Channel 1 is encoded to the main "dsp" name, and channel 2 is encoded to
                     // base + "_2.dsp" below. The two names must stay distinct so the second encode
                     // does not overwrite the first.
-                    psi2.Arguments = '"' + Path.GetDirectoryName(MCAPDCM_InputAudio) + @"\error" + Path.GetFileName(MCAPDCM_InputAudio).Remove(Path.GetFileName(MCAPDCM_InputAudio).Length - 4) + ".CH01.wav" + '"' + " " + '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp" + '"';
+                    psi2.Arguments = '"' + Path.GetDirectoryName(MCADPCM_InputAudio) + @"\error" + Path.GetFileName(MCADPCM_InputAudio).Remove(Path.GetFileName(MCADPCM_InputAudio).Length - 4) + ".CH01.wav" + '"' + " " + '"' + MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp" + '"';
                     myProcess2.StartInfo = psi2;
                     myProcess2.Start();
                     myProcess2.WaitForExit();
@@ -277,14 +277,14 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     // Removing 4 characters drops ".ext" together with its dot before "_2.dsp" is
                     // appended. So "a.wav" gives "a_2.dsp", while the other path keeps the dot and
                     // gives "a.dsp".
-                    psi2.Arguments = '"' + Path.GetDirectoryName(MCAPDCM_InputAudio) + @"\error" + Path.GetFileName(MCAPDCM_InputAudio).Remove(Path.GetFileName(MCAPDCM_InputAudio).Length - 4) + ".CH02.wav" + '"' + " " + '"' + MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.dsp" + '"';
+                    psi2.Arguments = '"' + Path.GetDirectoryName(MCADPCM_InputAudio) + @"\error" + Path.GetFileName(MCADPCM_InputAudio).Remove(Path.GetFileName(MCADPCM_InputAudio).Length - 4) + ".CH02.wav" + '"' + " " + '"' + MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.dsp" + '"';
                     myProcess2.StartInfo = psi2;
                     myProcess2.Start();
                     myProcess2.WaitForExit();
 
 
                     // Both channels receive the same 96-byte header swap as the mono path.
-                    byte[] dsp_endianness1_bytes = File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp");
+                    byte[] dsp_endianness1_bytes = File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp");
                     //Sample count
 
                     ReverseBytes(dsp_endianness1_bytes, 0, 4);
@@ -360,11 +360,11 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
                     ReverseBytes(dsp_endianness1_bytes, 94, 2); //Loop initial state?
 
-                    File.WriteAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp", dsp_endianness1_bytes);
-                    File.Move(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "dsp", MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm");
+                    File.WriteAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp", dsp_endianness1_bytes);
+                    File.Move(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "dsp", MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm");
 
 
-                    byte[] dsp_endianness2_bytes = File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.dsp");
+                    byte[] dsp_endianness2_bytes = File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.dsp");
                     //Sample count
 
                     ReverseBytes(dsp_endianness2_bytes, 0, 4);
@@ -440,13 +440,13 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
                     ReverseBytes(dsp_endianness2_bytes, 94, 2); //Loop initial state?
 
-                    File.WriteAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.dsp", dsp_endianness2_bytes);
-                    File.Move(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.dsp", MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.adpcm");
+                    File.WriteAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.dsp", dsp_endianness2_bytes);
+                    File.Move(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.dsp", MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.adpcm");
 
                     try
                     {
-                        File.Delete(Path.GetDirectoryName(MCAPDCM_InputAudio) + @"\error" + Path.GetFileName(MCAPDCM_InputAudio).Remove(Path.GetFileName(MCAPDCM_InputAudio).Length - 4) + ".CH01.wav");
-                        File.Delete(Path.GetDirectoryName(MCAPDCM_InputAudio) + @"\error" + Path.GetFileName(MCAPDCM_InputAudio).Remove(Path.GetFileName(MCAPDCM_InputAudio).Length - 4) + ".CH02.wav");
+                        File.Delete(Path.GetDirectoryName(MCADPCM_InputAudio) + @"\error" + Path.GetFileName(MCADPCM_InputAudio).Remove(Path.GetFileName(MCADPCM_InputAudio).Length - 4) + ".CH01.wav");
+                        File.Delete(Path.GetDirectoryName(MCADPCM_InputAudio) + @"\error" + Path.GetFileName(MCADPCM_InputAudio).Remove(Path.GetFileName(MCADPCM_InputAudio).Length - 4) + ".CH02.wav");
                     }
                     catch
                     {
@@ -456,10 +456,10 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
                     // Each size is taken from a file after its header swap, because the container
                     // stores both sizes and the second channel's offset based on these lengths.
-                    int mcadpcm_adpcm1Size = File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm").Length;
-                    int mcadpcm_adpcm2Size = File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.adpcm").Length;
+                    int mcadpcm_adpcm1Size = File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm").Length;
+                    int mcadpcm_adpcm2Size = File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.adpcm").Length;
 
-                    using (FileStream fs = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Create, FileAccess.Write))
+                    using (FileStream fs = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Create, FileAccess.Write))
                     {
                         // The stereo header order is: channels, 0x14, size1, offset2, size2, then
                         // payload 1 followed by payload 2. The readers of this format locate
@@ -468,7 +468,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                         fs.Write(BitConverter.GetBytes(mcadpcm_Channels), 0, BitConverter.GetBytes(mcadpcm_Channels).Length);
                     }
 
-                    using (FileStream fs2 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs2 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
                         // In the stereo layout, the second header word is 0x14, which is 20. That
                         // matches the total header length computed below. The mono header uses
@@ -476,7 +476,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                         fs2.Write(mcwav_header, 0, mcwav_header.Length);
                     }
 
-                    using (FileStream fs3 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs3 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
                         fs3.Write(BitConverter.GetBytes(mcadpcm_adpcm1Size), 0, BitConverter.GetBytes(mcadpcm_adpcm1Size).Length);
                     }
@@ -486,35 +486,35 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     // and size2 are 5 fields of 4 bytes each. For example, a 4096-byte first
                     // payload gives an offset of 4116. If a header field is added or removed, this
                     // constant must change to match.
-                    int mcadpcm_adpcm2Offset = File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm").Length + 20;
+                    int mcadpcm_adpcm2Offset = File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm").Length + 20;
 
-                    using (FileStream fs4 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs4 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
                         fs4.Write(BitConverter.GetBytes(mcadpcm_adpcm2Offset), 0, BitConverter.GetBytes(mcadpcm_adpcm2Offset).Length);
                     }
 
-                    using (FileStream fs5 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs5 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
                         fs5.Write(BitConverter.GetBytes(mcadpcm_adpcm2Size), 0, BitConverter.GetBytes(mcadpcm_adpcm2Size).Length);
                     }
 
-                    using (FileStream fs6 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs6 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
-                        fs6.Write(File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm"), 0, File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm").Length);
+                        fs6.Write(File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm"), 0, File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm").Length);
                     }
 
-                    using (FileStream fs7 = new FileStream(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
+                    using (FileStream fs7 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
-                        fs7.Write(File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.adpcm"), 0, File.ReadAllBytes(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.adpcm").Length);
+                        fs7.Write(File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.adpcm"), 0, File.ReadAllBytes(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.adpcm").Length);
                     }
 
                     try
                     {
-                        File.Delete(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 3) + "adpcm");
-                        File.Delete(MCAPDCM_InputAudio.Remove(MCAPDCM_InputAudio.Length - 4) + "_2.adpcm");
+                        File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm");
+                        File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.adpcm");
                         // Stereo cleanup also deletes the original input file, which the mono path
                         // does not do.
-                        File.Delete(MCAPDCM_InputAudio);
+                        File.Delete(MCADPCM_InputAudio);
                     }
                     catch
                     {
@@ -525,7 +525,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                 // converted .wav stays on disk.
                 if (mcadpcm_Channels >= 3)
                 {
-                    Console.WriteLine("ERROR: The audio file " + '"' + MCAPDCM_InputAudio + '"' + " appears to have more than 3 channels, currently 3 channel wavs are not supported. To fix this please lower the channels to 1 (mono) or 2 (stereo).");
+                    Console.WriteLine("ERROR: The audio file " + '"' + MCADPCM_InputAudio + '"' + " appears to have more than 3 channels, currently 3 channel wavs are not supported. To fix this please lower the channels to 1 (mono) or 2 (stereo).");
                 }
             }
 
