@@ -19,8 +19,8 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
             // The 4-byte little-endian constants written as the second word of each container
             // header. 0x0C goes with the 12-byte mono header and 0x14 with the 20-byte stereo
             // header.
-            byte[] mcadpcm_header = new byte[] { 0x0C, 0x00, 0x00, 0x00 };
-            byte[] mcwav_header = new byte[] { 0x14, 0x00, 0x00, 0x00 };
+            byte[] mono_header = new byte[] { 0x0C, 0x00, 0x00, 0x00 };
+            byte[] stereo_header = new byte[] { 0x14, 0x00, 0x00, 0x00 };
 
             // The mode flag is matched by prefix, so an argument such as "-mcadpcmX" still takes
             // this branch. A missing args[0] or args[1] throws, and the outer catch reports it.
@@ -199,7 +199,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
                     using (FileStream fs2 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
-                        fs2.Write(mcadpcm_header, 0, mcadpcm_header.Length);
+                        fs2.Write(mono_header, 0, mono_header.Length);
                     }
 
                     using (FileStream fs3 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
@@ -473,7 +473,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                         // In the stereo layout, the second header word is 0x14, which is 20. That
                         // matches the total header length computed below. The mono header uses
                         // 0x0C, which is 12, for its 12-byte header.
-                        fs2.Write(mcwav_header, 0, mcwav_header.Length);
+                        fs2.Write(stereo_header, 0, stereo_header.Length);
                     }
 
                     using (FileStream fs3 = new FileStream(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
@@ -581,7 +581,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     {
                         // A mono mcwav reuses the 12-byte-header constant 0x0C, because its layout
                         // is the same as mono ADPCM: channels, constant, size, then data.
-                        fs2.Write(mcadpcm_header, 0, mcadpcm_header.Length);
+                        fs2.Write(mono_header, 0, mono_header.Length);
                     }
 
                     using (FileStream fs3 = new FileStream(MCWAV_InputAudio.Remove(MCWAV_InputAudio.Length - 3) + "mcwav", FileMode.Append))
@@ -647,7 +647,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
                     using (FileStream fs2 = new FileStream(MCWAV_InputAudio.Remove(MCWAV_InputAudio.Length - 3) + "mcwav", FileMode.Append))
                     {
-                        fs2.Write(mcwav_header, 0, mcwav_header.Length);
+                        fs2.Write(stereo_header, 0, stereo_header.Length);
                     }
 
                     using (FileStream fs3 = new FileStream(MCWAV_InputAudio.Remove(MCWAV_InputAudio.Length - 3) + "mcwav", FileMode.Append))
@@ -836,7 +836,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
                     using (FileStream fs2 = new FileStream(InputAudio.Remove(InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
-                        fs2.Write(mcadpcm_header, 0, mcadpcm_header.Length);
+                        fs2.Write(mono_header, 0, mono_header.Length);
                     }
 
                     using (FileStream fs3 = new FileStream(InputAudio.Remove(InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
@@ -1082,7 +1082,7 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
 
                     using (FileStream fs2 = new FileStream(InputAudio.Remove(InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
                     {
-                        fs2.Write(mcwav_header, 0, mcwav_header.Length);
+                        fs2.Write(stereo_header, 0, stereo_header.Length);
                     }
 
                     using (FileStream fs3 = new FileStream(InputAudio.Remove(InputAudio.Length - 3) + "mcadpcm", FileMode.Append))
