@@ -512,8 +512,8 @@ namespace Skyim_NX_Audio_Voice_Dialog_Converter
                     {
                         File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 3) + "adpcm");
                         File.Delete(MCADPCM_InputAudio.Remove(MCADPCM_InputAudio.Length - 4) + "_2.adpcm");
-                        // Stereo cleanup also deletes the original input file, which the mono path
-                        // does not do.
+                        // Stereo cleanup deletes the input file by its own name. The mono path
+                        // removes it only as the .wav or .xwm that it deletes.
                         File.Delete(MCADPCM_InputAudio);
                     }
                     catch
