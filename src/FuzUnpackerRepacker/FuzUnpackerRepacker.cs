@@ -40,13 +40,13 @@ namespace FuzUnpackerRepacker
                     }
                     count = fuzbytearray.Length;
                     filestreamfuz.Close();
-                    using (FileStream filestreamlip = new FileStream(fuzpath.ToString().Remove(fuzpath.ToString().Length - 3) + "lip", FileMode.Create, FileAccess.Write))
+                    using (FileStream filestreamlip = new FileStream(fuzpath.Remove(fuzpath.Length - 3) + "lip", FileMode.Create, FileAccess.Write))
                     {
                         // Skips the 12-byte header so the .lip file holds only the lip-sync bytes.
                         filestreamlip.Write(fuzbytearray, 12, count - 12);
                     }
 
-                    using (FileStream filestreamaudio = new FileStream(fuzpath.ToString().Remove(fuzpath.ToString().Length - 3) + "xwm", FileMode.Create, FileAccess.Write))
+                    using (FileStream filestreamaudio = new FileStream(fuzpath.Remove(fuzpath.Length - 3) + "xwm", FileMode.Create, FileAccess.Write))
                     {
                         filestreamaudio.Write(filearray, count, filelen - count);
                     }
@@ -68,7 +68,7 @@ namespace FuzUnpackerRepacker
                 Byte[] lipfull = File.ReadAllBytes(lippath);
                 // Strips the last three characters of the lip path and appends "fuz". The 12-byte
                 // header that FuzUnpack reads (magic, version, lip-sync length) comes first.
-                using (FileStream filestreamfuz = new FileStream(lippath.ToString().Remove(lippath.ToString().Length - 3) + "fuz", FileMode.CreateNew))
+                using (FileStream filestreamfuz = new FileStream(lippath.Remove(lippath.Length - 3) + "fuz", FileMode.CreateNew))
                 {
                     filestreamfuz.Write(Encoding.ASCII.GetBytes("FUZE"), 0, 4);
                     filestreamfuz.Write(BitConverter.GetBytes(1), 0, 4);
@@ -77,7 +77,7 @@ namespace FuzUnpackerRepacker
                     filestreamfuz.Write(audiofull, 0, audiofull.Length);
                 }
                 File.Delete(lippath);
-                File.Delete(lippath.ToString().Remove(lippath.ToString().Length - 3) + "audio");
+                File.Delete(lippath.Remove(lippath.Length - 3) + "audio");
             }
 
             catch
