@@ -10,25 +10,25 @@ namespace FuzUnpackerRepacker
         {
             try
             {
-                Int32 pathlen;
+                Int32 audiooffset;
                 using (BinaryReader readerfuz = new BinaryReader(File.OpenRead(fuzpath)))
                 {
                     readerfuz.BaseStream.Position = 8;
                     // The Int32 at offset 8 is the lip-sync length; adding the 12-byte header
                     // gives the offset where audio starts. Example: a stored 500 makes the audio
                     // begin at byte 512.
-                    pathlen = readerfuz.ReadInt32() + 12;
+                    audiooffset = readerfuz.ReadInt32() + 12;
                     readerfuz.Close();
                 }
 
                 using (FileStream filestreamfuz = new FileStream(fuzpath, FileMode.Open, FileAccess.Read))
                 {
-                    Byte[] fuzbytearray = new Byte[pathlen];
+                    Byte[] fuzbytearray = new Byte[audiooffset];
 
                     // The whole file is read into memory, and the audio bytes are written from this copy.
                     Byte[] filearray = File.ReadAllBytes(fuzpath);
                     Int32 filelen = filearray.Length;
-                    Int32 count = pathlen;
+                    Int32 count = audiooffset;
                     Int32 num = 0;
                     while (count > 0)
                     {
